@@ -37,7 +37,8 @@ public class ValidateApi : MonoBehaviour
         inputSmsCode.onEndEdit = se2;
         InputField.SubmitEvent se3 = new InputField.SubmitEvent();
         se3.AddListener(endPasswordStoreEdit);
-        inputSmsCodeStore.onEndEdit = se2;
+        inputSmsCodeStore.onEndEdit = se3;
+        StartCoroutine(IEexpire());
 
        
         
@@ -366,6 +367,8 @@ public class ValidateApi : MonoBehaviour
                     {
                         panelWait.SetActive(false);
                         panelSmsCodeStore.SetActive(true);
+                        StopCoroutine("IEchornoShop");
+                        StartCoroutine("IEchornoShop");
                     }
                     else if (JO[0]["Status"].ToString().Contains("51035"))
 					{
@@ -835,6 +838,11 @@ public class ValidateApi : MonoBehaviour
     public void SetCoin(int iCoin)
     {
         coin = iCoin;
+    }
+
+    public void SetSms(string iSms)
+    {
+        strSmsFromMobile = iSms;
     }
 
     //chek expire 
