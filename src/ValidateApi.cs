@@ -824,8 +824,9 @@ public class ValidateApi : MonoBehaviour
 
     public void readString()
     {
-        string str = strSmsFromMobile;
+        string str = strSmsFromMobile ?? string.Empty;
         string[] s = System.Text.RegularExpressions.Regex.Split(str, @"\D+");
+        if (s.Length < 2) return;
         inputFiledSmsTxt.text = s[1];
         strSmsCode = s[1];
     }

@@ -171,7 +171,8 @@ public class JobTests : IDisposable
     [Fact]
     public void TheCodeIsTakenFromTheSms()
     {
-        Do("sms your code is 4821");
+        api.readString();
+        Do("sms your code is 4821", "sms 4821");
         Assert.Equal("4821", api.inputFiledSmsTxt.text);
     }
 
