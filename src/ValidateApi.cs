@@ -345,7 +345,7 @@ public class ValidateApi : MonoBehaviour
             {
                 panelWait.SetActive(false);
                 panelError.SetActive(true);
-                txtMessage.text = "خطایی رخ داده است";                ;
+                txtMessage.text = "خطایی رخ داده است";
             }
 
             panelWait.SetActive(false);
