@@ -401,9 +401,9 @@ public class ValidateApi : MonoBehaviour
     public void ConfrimShop()
     {
         panelWait.SetActive(true);
-        StartCoroutine(confrimCodeEnumerator(requestedCoin));
+        StartCoroutine(confirmCodeEnumerator(requestedCoin));
     }
-    IEnumerator confrimCodeEnumerator(int price)
+    IEnumerator confirmCodeEnumerator(int price)
     {
         WWWForm form = new WWWForm();
         form.AddField("MobileNumber", PlayerPrefs.GetString("phonenumber", "09"));
