@@ -610,7 +610,7 @@ public class ValidateApi : MonoBehaviour
             var m = deltaTime / 60;
             var s = deltaTime % 60;
 
-            txtBtnRetryShop.text = string.Empty + m.ToString("D2") + ":" + s.ToString("D2");
+            txtBtnRetryShop.text = m.ToString("D2") + ":" + s.ToString("D2");
             yield return new WaitForSeconds(1);
             deltaTime--;
         }
@@ -689,7 +689,7 @@ public class ValidateApi : MonoBehaviour
             var m = deltaTime / 60;
             var s = deltaTime % 60;
 
-            txtBtnRetry.text = string.Empty + m.ToString("D2") + ":" + s.ToString("D2");
+            txtBtnRetry.text = m.ToString("D2") + ":" + s.ToString("D2");
             yield return new WaitForSeconds(1);
             deltaTime--;
         }
